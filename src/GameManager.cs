@@ -213,9 +213,9 @@ public class GameManager : MonoBehaviour
                 Time_money.text = Mathf.RoundToInt((player.transform.position.z * (pl_controller.prestige + PlayerPrefs.GetInt("PrestigeCar" + PlayerPrefs.GetInt("currCar"))) + (PlayerPrefs.GetInt("currmap") + 1) + totalscore) / 200f).ToString();
             }
 
-            // In timed mode the money is computed but never added to the stored balance; only the
-            // else branch below does that.
+            // In timed mode too the money is added to the stored balance.
             totalMoney = Mathf.RoundToInt((player.transform.position.z * (pl_controller.prestige + PlayerPrefs.GetInt("PrestigeCar" + PlayerPrefs.GetInt("currCar"))) + (PlayerPrefs.GetInt("currmap") + 1) + totalscore) / 200f);
+            PlayerPrefs.SetInt("money", (totalMoney + PlayerPrefs.GetInt("money")));
         }
         else
         {

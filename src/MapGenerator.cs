@@ -41,9 +41,7 @@ public class MapGenerator : MonoBehaviour
     {
         if(PlayerPrefs.GetInt("currmap") == 3)
         {   
-            // The int Random.Range excludes its upper bound, so Length - 1 means the last prefab
-            // in the array is never chosen.
-            GameObject blockl = Instantiate(block_Jungle[Random.Range(0, block_Jungle.Length - 1)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f)) as GameObject;
+            GameObject blockl = Instantiate(block_Jungle[Random.Range(0, block_Jungle.Length)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f)) as GameObject;
             // Child 3 of each block marks its far end; the next block starts 20 units past it, so
             // every block prefab needs at least four children in that order.
             spawnPoint = new Vector3(blockl.transform.GetChild(3).position.x, blockl.transform.GetChild(3).position.y, blockl.transform.GetChild(3).position.z);
@@ -52,19 +50,19 @@ public class MapGenerator : MonoBehaviour
 
         if (PlayerPrefs.GetInt("currmap") == 0)
         {
-            GameObject blockl = Instantiate(block_Winter[Random.Range(0, block_Winter.Length - 1)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f)) as GameObject;
+            GameObject blockl = Instantiate(block_Winter[Random.Range(0, block_Winter.Length)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f)) as GameObject;
             spawnPoint = new Vector3(blockl.transform.GetChild(3).position.x, blockl.transform.GetChild(3).position.y, blockl.transform.GetChild(3).position.z);
         }
 
         if (PlayerPrefs.GetInt("currmap") == 2)
         {
-            GameObject blockl = Instantiate(block_Desert[Random.Range(0, block_Desert.Length - 1)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f)) as GameObject;
+            GameObject blockl = Instantiate(block_Desert[Random.Range(0, block_Desert.Length)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f)) as GameObject;
             spawnPoint = new Vector3(blockl.transform.GetChild(3).position.x, blockl.transform.GetChild(3).position.y, blockl.transform.GetChild(3).position.z);
         }
 
         if (PlayerPrefs.GetInt("currmap") == 1)
         {
-            GameObject blockl = Instantiate(block_Grass[Random.Range(0, block_Grass.Length - 1)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f)) as GameObject;
+            GameObject blockl = Instantiate(block_Grass[Random.Range(0, block_Grass.Length)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f)) as GameObject;
             spawnPoint = new Vector3(blockl.transform.GetChild(3).position.x, blockl.transform.GetChild(3).position.y, blockl.transform.GetChild(3).position.z);
         }
     }
@@ -81,13 +79,13 @@ public class MapGenerator : MonoBehaviour
                 int n = Random.Range(0, 2);
                 if (n == 0)
                 {
-                    Instantiate(botsCar[Random.Range(0, botsCar.Length - 1)], new Vector3(line[Random.Range(0, 2)] + Random.Range(0f, 1f), 0f, player.position.z + Random.Range(150f, 300f)), Quaternion.Euler(0f, 0f, 0f));
+                    Instantiate(botsCar[Random.Range(0, botsCar.Length)], new Vector3(line[Random.Range(0, 2)] + Random.Range(0f, 1f), 0f, player.position.z + Random.Range(150f, 300f)), Quaternion.Euler(0f, 0f, 0f));
                 }
                 else
                 {
                     // In GameMode 2 cars on the second side face the other way (180°) as oncoming
                     // traffic; otherwise all traffic faces forward.
-                    Instantiate(botsCar[Random.Range(0, botsCar.Length - 1)], new Vector3(line[Random.Range(2, 4)] + Random.Range(0f, 1f), 0f, player.position.z + Random.Range(150f, 300f)), Quaternion.Euler(0f, 180f, 0f));
+                    Instantiate(botsCar[Random.Range(0, botsCar.Length)], new Vector3(line[Random.Range(2, 4)] + Random.Range(0f, 1f), 0f, player.position.z + Random.Range(150f, 300f)), Quaternion.Euler(0f, 180f, 0f));
                 }
             }
         }
@@ -98,11 +96,11 @@ public class MapGenerator : MonoBehaviour
                 int n = Random.Range(0, 2);
                 if (n == 0)
                 {
-                    Instantiate(botsCar[Random.Range(0, botsCar.Length - 1)], new Vector3(line[Random.Range(0, 2)] + Random.Range(0f, 1f), 0f, player.position.z + Random.Range(150f, 300f)), Quaternion.Euler(0f, 0f, 0f));
+                    Instantiate(botsCar[Random.Range(0, botsCar.Length)], new Vector3(line[Random.Range(0, 2)] + Random.Range(0f, 1f), 0f, player.position.z + Random.Range(150f, 300f)), Quaternion.Euler(0f, 0f, 0f));
                 }
                 else
                 {
-                    Instantiate(botsCar[Random.Range(0, botsCar.Length - 1)], new Vector3(line[Random.Range(2, 4)] + Random.Range(0f, 1f), 0f, player.position.z + Random.Range(150f, 300f)), Quaternion.Euler(0f, 0f, 0f));
+                    Instantiate(botsCar[Random.Range(0, botsCar.Length)], new Vector3(line[Random.Range(2, 4)] + Random.Range(0f, 1f), 0f, player.position.z + Random.Range(150f, 300f)), Quaternion.Euler(0f, 0f, 0f));
                 }
             }
         }
