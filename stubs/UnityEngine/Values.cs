@@ -61,7 +61,8 @@ namespace UnityEngine
         /// <summary>max is excluded; min when max is not above it.</summary>
         public static int Range(int min, int max) => max > min ? source.Next(min, max) : min;
 
-        public static float Range(float min, float max) => min + (float)source.NextDouble() * (max - min);
+        /// <summary>max is included.</summary>
+        public static float Range(float min, float max) => min + source.Next((1 << 24) + 1) / (float)(1 << 24) * (max - min);
     }
 
     public static class Time
