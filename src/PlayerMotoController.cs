@@ -28,7 +28,8 @@ public class PlayerMotoController : MonoBehaviour
 
     void Update ()
     {
-        if (crashed)
+        // The ride ends with the race, whether by a crash or by the timed mode's timeout.
+        if (crashed || !manager.panel_Game.activeSelf)
         {
             return;
         }

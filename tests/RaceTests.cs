@@ -210,6 +210,11 @@ public class RaceTests
         Assert.Equal("1100", manager.Time_newCallenge.text);
         Assert.True(int.Parse(manager.Time_money.text) > 0);
         Assert.Equal(manager.Time_money.text, PlayerPrefs.GetInt("money").ToString());
+        manager.S(false);
+        manager.F(true);
+        Car(0f, 3f);
+        Ride(1f);
+        Assert.Equal(manager.Time_money.text, PlayerPrefs.GetInt("money").ToString());
     }
 
     [Theory]
