@@ -18,7 +18,6 @@ public class PlayerMotoController : MonoBehaviour
     private GameManager manager;
     private MapGenerator map;
     private float ridden; // Пройдено с последнего блока
-    private bool crashed;
 
 	void Start () 
     {
@@ -29,7 +28,7 @@ public class PlayerMotoController : MonoBehaviour
     void Update ()
     {
         // The ride ends with the race, whether by a crash or by the timed mode's timeout.
-        if (crashed || !manager.panel_Game.activeSelf)
+        if (!manager.panel_Game.activeSelf)
         {
             return;
         }
@@ -54,7 +53,6 @@ public class PlayerMotoController : MonoBehaviour
                 float gap = Mathf.Abs(c.x - transform.position.x);
                 if (gap < 1.5f)
                 {
-                    crashed = true;
                     speed = 0f;
                     manager.Loose();
                     return;
