@@ -81,7 +81,7 @@ public class GameManager : MonoBehaviour
 
         // currCar indexes PlayerCars directly, so it must stay within 0..PlayerCars.Length-1; the
         // stats below are read with the same index appended to each key.
-        player = Instantiate(PlayerCars[PlayerPrefs.GetInt("currCar")], new Vector3(0f, 0f, 10f), Quaternion.identity)as GameObject;
+        player = Instantiate(PlayerCars[PlayerPrefs.GetInt("currCar")], new Vector3(0f, 0f, 10f), Quaternion.identity);
         pl_controller = player.GetComponent<PlayerMotoController>();
         pl_controller.maxSpeed = PlayerPrefs.GetInt("MaxSpeedCar"+PlayerPrefs.GetInt("currCar"));
         pl_controller.acceleration = PlayerPrefs.GetInt("AccelerationCar" + PlayerPrefs.GetInt("currCar"));
@@ -126,7 +126,7 @@ public class GameManager : MonoBehaviour
                     totalscore += AdditionalScore * _hightSpeed;
                     Combo_icone.text = "+" + Mathf.Round(AdditionalScore * _hightSpeed).ToString();
                     Combo_icone.GetComponent<RectTransform>().localPosition = new Vector3(0f, -100f, 0f);
-                    Combo_icone.GetComponent<Text>().color = new Color32(247, 99, 0, 255);
+                    Combo_icone.color = new Color32(247, 99, 0, 255);
                     alpha = 255;
                     pos = -200f;
                 }
@@ -268,7 +268,7 @@ public class GameManager : MonoBehaviour
 
     public void TimeSetter(int t)
     {
-        Time.timeScale = (float)t;
+        Time.timeScale = t;
     }
 
     public void F(bool b)
