@@ -23,7 +23,7 @@ public class MapGenerator : MonoBehaviour
     /// The first two entries are one side of the road and the last two the other; CarSpawn picks
     /// from index ranges 0..1 and 2..3.
     /// </summary>
-    private float[] line = new float[]{(2.5f), (6.5f), (-2.5f), (-6.5f)}; // Линия на которой могут находиться машины
+    private float[] line = new float[]{2.5f, 6.5f, -2.5f, -6.5f}; // Линия на которой могут находиться машины
 
 	void Start () 
     {
@@ -44,26 +44,26 @@ public class MapGenerator : MonoBehaviour
             GameObject blockl = Instantiate(block_Jungle[Random.Range(0, block_Jungle.Length)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f));
             // Child 3 of each block marks its far end; the next block starts 20 units past it, so
             // every block prefab needs at least four children in that order.
-            spawnPoint = new Vector3(blockl.transform.GetChild(3).position.x, blockl.transform.GetChild(3).position.y, blockl.transform.GetChild(3).position.z);
+            spawnPoint = blockl.transform.GetChild(3).position;
              
         }
 
         if (PlayerPrefs.GetInt("currmap") == 0)
         {
             GameObject blockl = Instantiate(block_Winter[Random.Range(0, block_Winter.Length)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f));
-            spawnPoint = new Vector3(blockl.transform.GetChild(3).position.x, blockl.transform.GetChild(3).position.y, blockl.transform.GetChild(3).position.z);
+            spawnPoint = blockl.transform.GetChild(3).position;
         }
 
         if (PlayerPrefs.GetInt("currmap") == 2)
         {
             GameObject blockl = Instantiate(block_Desert[Random.Range(0, block_Desert.Length)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f));
-            spawnPoint = new Vector3(blockl.transform.GetChild(3).position.x, blockl.transform.GetChild(3).position.y, blockl.transform.GetChild(3).position.z);
+            spawnPoint = blockl.transform.GetChild(3).position;
         }
 
         if (PlayerPrefs.GetInt("currmap") == 1)
         {
             GameObject blockl = Instantiate(block_Grass[Random.Range(0, block_Grass.Length)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f));
-            spawnPoint = new Vector3(blockl.transform.GetChild(3).position.x, blockl.transform.GetChild(3).position.y, blockl.transform.GetChild(3).position.z);
+            spawnPoint = blockl.transform.GetChild(3).position;
         }
     }
 
