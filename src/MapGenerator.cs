@@ -41,29 +41,29 @@ public class MapGenerator : MonoBehaviour
     {
         if(PlayerPrefs.GetInt("currmap") == 3)
         {   
-            GameObject blockl = Instantiate(block_Jungle[Random.Range(0, block_Jungle.Length)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f));
+            GameObject block = Instantiate(block_Jungle[Random.Range(0, block_Jungle.Length)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f));
             // Child 3 of each block marks its far end; the next block starts 20 units past it, so
             // every block prefab needs at least four children in that order.
-            spawnPoint = blockl.transform.GetChild(3).position;
+            spawnPoint = block.transform.GetChild(3).position;
              
         }
 
         if (PlayerPrefs.GetInt("currmap") == 0)
         {
-            GameObject blockl = Instantiate(block_Winter[Random.Range(0, block_Winter.Length)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f));
-            spawnPoint = blockl.transform.GetChild(3).position;
+            GameObject block = Instantiate(block_Winter[Random.Range(0, block_Winter.Length)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f));
+            spawnPoint = block.transform.GetChild(3).position;
         }
 
         if (PlayerPrefs.GetInt("currmap") == 2)
         {
-            GameObject blockl = Instantiate(block_Desert[Random.Range(0, block_Desert.Length)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f));
-            spawnPoint = blockl.transform.GetChild(3).position;
+            GameObject block = Instantiate(block_Desert[Random.Range(0, block_Desert.Length)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f));
+            spawnPoint = block.transform.GetChild(3).position;
         }
 
         if (PlayerPrefs.GetInt("currmap") == 1)
         {
-            GameObject blockl = Instantiate(block_Grass[Random.Range(0, block_Grass.Length)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f));
-            spawnPoint = blockl.transform.GetChild(3).position;
+            GameObject block = Instantiate(block_Grass[Random.Range(0, block_Grass.Length)], new Vector3(spawnPoint.x, spawnPoint.y, spawnPoint.z + 20f), Quaternion.Euler(270f, -90f, 0f));
+            spawnPoint = block.transform.GetChild(3).position;
         }
     }
 
