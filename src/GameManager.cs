@@ -56,7 +56,7 @@ public class GameManager : MonoBehaviour
     public Text doubleMoney;
     //ПрограмныеПеременные
     private bool HightSpeed;
-    private float _hightSpeed;
+    private float comboMultiplier;
     private int AdditionalScore;
     private byte alpha;
     private float pos;
@@ -119,12 +119,12 @@ public class GameManager : MonoBehaviour
                 HightSpeed = true;
                 // The multiplier grows by 0.1 per 0.1 s held at top speed, so an overtake after 3
                 // s adds about 100 * 3 = 300.
-                _hightSpeed += 0.1f;
+                comboMultiplier += 0.1f;
                 Score_icone.text = Mathf.Round(player.transform.position.z * pl_controller.prestige + totalscore).ToString();
                 if (AdditionalScore != 0)
                 {
-                    totalscore += AdditionalScore * _hightSpeed;
-                    Combo_icone.text = "+" + Mathf.Round(AdditionalScore * _hightSpeed).ToString();
+                    totalscore += AdditionalScore * comboMultiplier;
+                    Combo_icone.text = "+" + Mathf.Round(AdditionalScore * comboMultiplier).ToString();
                     Combo_icone.GetComponent<RectTransform>().localPosition = new Vector3(0f, -100f, 0f);
                     Combo_icone.color = new Color32(247, 99, 0, 255);
                     alpha = 255;
@@ -134,7 +134,7 @@ public class GameManager : MonoBehaviour
         }
         else
         {
-            _hightSpeed = 0;
+            comboMultiplier = 0;
         }
         
         totalDistance = player.transform.position.z;
